@@ -424,7 +424,7 @@ namespace fprwin
                }
                else
                {
-                   return r;
+                   return r.StartsWith("file:") ? new Uri(r).LocalPath : r;
                }
            }
        }
