@@ -57,6 +57,11 @@ namespace fprwin.Tests
 				Assert.Equal(54, Fiscal.Run(device.Folder, receipt, "0", "5"));
 				Assert.Equal(new[] { "?" }.Concat(Fiscal.Printed), device.Received());
 			}
+			using (var device = new Device(7, "AB1234"))
+			{
+				device.Freeze();
+				Assert.Equal(60, Fiscal.Run(device.Folder, Fiscal.WriteReceipt(device.Folder, Fiscal.Receipt), "0", "7"));
+			}
 			using (var device = new Device(6, "AB1234", only02: true))
 			{
 				Fiscal.WriteIni("[main]\ncode_page=1251\n");

@@ -117,6 +117,12 @@ namespace fprwin.Tests
 				Thread.Sleep(100);
 		}
 
+		// Stops the device answering, as a device that hangs.
+		public void Freeze()
+		{
+			Process.Start("kill", "-STOP " + process.Id).WaitForExit();
+		}
+
 		// Stops the device; returns the commands that it received.
 		public string[] Received()
 		{
