@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using fprwin;
 using Xunit;
 
 // The tests share fprwin.ini beside fprwin.exe, the registry and the program's static state.
