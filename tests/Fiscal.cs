@@ -40,7 +40,7 @@ namespace fprwin.Tests
 			"s           1",
 			"?", "z" };
 
-		public static string Stubs = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Program.exe_path), "../../../../stubs"));
+		public static readonly string Stubs = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Program.exe_path), "../../../../stubs"));
 
 		public static string NewFolder()
 		{
