@@ -248,7 +248,8 @@ namespace fprwin
            int i;
            // Scans back from the end, skipping blank lines and lines starting with Ctrl-Z (26);
            // the first other line must be the END marker, and its index i bounds the body loop.
-           for (i = (int)(data.Length - 1); i > 0; i--)
+           // The scan reaches the header line too, so a file with no END line gives 31.
+           for (i = (int)(data.Length - 1); i >= 0; i--)
            {
                if (data[i].Trim().Length == 0 || data[i].Trim()[0] == 26)
                {
