@@ -16,8 +16,8 @@ namespace fprwin {
 		private TextBox textBoxOutFile;
 		private Label label_out_file;
 		private SaveFileDialog saveFileDialog1;
-		private Button button1;
-		private Button button2;
+		private Button buttonBrowseOut;
+		private Button buttonBrowseTest;
 		private TextBox textBoxTest;
 		private Label label_test;
 		private Button buttonTest;
@@ -57,8 +57,8 @@ namespace fprwin {
 			this.textBoxOutFile = new System.Windows.Forms.TextBox();
 			this.label_out_file = new System.Windows.Forms.Label();
 			this.saveFileDialog1 = new System.Windows.Forms.SaveFileDialog();
-			this.button1 = new System.Windows.Forms.Button();
-			this.button2 = new System.Windows.Forms.Button();
+			this.buttonBrowseOut = new System.Windows.Forms.Button();
+			this.buttonBrowseTest = new System.Windows.Forms.Button();
 			this.textBoxTest = new System.Windows.Forms.TextBox();
 			this.label_test = new System.Windows.Forms.Label();
 			this.buttonTest = new System.Windows.Forms.Button();
@@ -123,23 +123,23 @@ namespace fprwin {
             // 
 			this.saveFileDialog1.Filter = "INI Files|*.ini|All Files|*.*";
             // 
-            // button1
+            // buttonBrowseOut
             // 
-			this.button1.Location = new System.Drawing.Point(198, 120);
-			this.button1.Name = "button1";
-			this.button1.Size = new System.Drawing.Size(27, 20);
-			this.button1.TabIndex = 4;
-			this.button1.Text = "...";
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.buttonBrowseOut.Location = new System.Drawing.Point(198, 120);
+			this.buttonBrowseOut.Name = "buttonBrowseOut";
+			this.buttonBrowseOut.Size = new System.Drawing.Size(27, 20);
+			this.buttonBrowseOut.TabIndex = 4;
+			this.buttonBrowseOut.Text = "...";
+			this.buttonBrowseOut.Click += new System.EventHandler(this.buttonBrowseOut_Click);
             // 
-            // button2
+            // buttonBrowseTest
             // 
-			this.button2.Location = new System.Drawing.Point(198, 189);
-			this.button2.Name = "button2";
-			this.button2.Size = new System.Drawing.Size(27, 20);
-			this.button2.TabIndex = 6;
-			this.button2.Text = "...";
-			this.button2.Click += new System.EventHandler(this.button2_Click);
+			this.buttonBrowseTest.Location = new System.Drawing.Point(198, 189);
+			this.buttonBrowseTest.Name = "buttonBrowseTest";
+			this.buttonBrowseTest.Size = new System.Drawing.Size(27, 20);
+			this.buttonBrowseTest.TabIndex = 6;
+			this.buttonBrowseTest.Text = "...";
+			this.buttonBrowseTest.Click += new System.EventHandler(this.buttonBrowseTest_Click);
             // 
             // textBoxTest
             // 
@@ -193,10 +193,10 @@ namespace fprwin {
 			Controls.Add(this.label_serial);
 			Controls.Add(this.comboBoxPort);
 			Controls.Add(this.buttonTest);
-			Controls.Add(this.button2);
+			Controls.Add(this.buttonBrowseTest);
 			Controls.Add(this.textBoxTest);
 			Controls.Add(this.label_test);
-			Controls.Add(this.button1);
+			Controls.Add(this.buttonBrowseOut);
 			Controls.Add(this.textBoxOutFile);
 			Controls.Add(this.label_out_file);
 			Controls.Add(this.checkBoxErr);

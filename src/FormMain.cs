@@ -32,21 +32,21 @@ namespace fprwin
 			checkBoxErr.Checked = (0 != Program.GetPrivateProfileInt("error","show",0,Program.file_cfg));
 			Program.GetPrivateProfileString("log","file",textBoxOutFile.Text,val,(uint)val.Capacity,Program.file_cfg);
 			textBoxOutFile.Text = val.ToString();
-			Object nTest = Program.ReadRegistry(Registry.CurrentUser,@"Software\Normevio\Fprwin","LastTest");
-			if(null!=nTest && nTest.ToString().Length>0)
+			Object saved = Program.ReadRegistry(Registry.CurrentUser,@"Software\Normevio\Fprwin","LastTest");
+			if(null!=saved && saved.ToString().Length>0)
 			{
-				textBoxTest.Text = nTest.ToString();
+				textBoxTest.Text = saved.ToString();
 			}
 			foreach(string str in System.IO.Ports.SerialPort.GetPortNames())
 			{
 				comboBoxPort.Items.Add(str);
 			}
-			nTest = Program.ReadRegistry(Registry.CurrentUser,@"Software\Normevio\Fprwin","Port");
-			if(null!=nTest && nTest.ToString().Length>0)
+			saved = Program.ReadRegistry(Registry.CurrentUser,@"Software\Normevio\Fprwin","Port");
+			if(null!=saved && saved.ToString().Length>0)
 			{
 				// Text is set instead of an index so a saved port that is no longer listed still
 				// shows.
-				comboBoxPort.Text = nTest.ToString();
+				comboBoxPort.Text = saved.ToString();
 			}
 			else if(comboBoxPort.Items.Count>0)
 				comboBoxPort.SelectedIndex = 0;
@@ -95,7 +95,7 @@ namespace fprwin
 		{
 			this.Close();
 		}
-		void button1_Click(object sender, System.EventArgs e)
+		void buttonBrowseOut_Click(object sender, System.EventArgs e)
 		{
 			saveFileDialog1.FileName = textBoxOutFile.Text;
 			if(saveFileDialog1.ShowDialog()==DialogResult.OK)
@@ -103,7 +103,7 @@ namespace fprwin
 				textBoxOutFile.Text = saveFileDialog1.FileName;
 			}
 		}
-		void button2_Click(object sender, System.EventArgs e)
+		void buttonBrowseTest_Click(object sender, System.EventArgs e)
 		{
 			openFileDialog1.FileName = textBoxTest.Text;
 			if(openFileDialog1.ShowDialog()==DialogResult.OK)

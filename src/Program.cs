@@ -375,20 +375,20 @@ namespace fprwin
                    // the log. Read errors are ignored so a closed receipt still returns 0.
                    if (buf.Length == 22)
                    {
-                       StringBuilder ff;
-                       ff = new StringBuilder(20);
-                       string[] cn = Encoding.Default.GetString(buf, 8, 11).
+                       StringBuilder log_file;
+                       log_file = new StringBuilder(20);
+                       string[] number = Encoding.Default.GetString(buf, 8, 11).
                                       Trim().Split(new char[] { ' ' });
-                       GetPrivateProfileString(Program.ini_log, Program.ini_log_file, "", ff, (uint)ff.Capacity, Program.file_cfg);
-                       if (ff.Length > 0)
+                       GetPrivateProfileString(Program.ini_log, Program.ini_log_file, "", log_file, (uint)log_file.Capacity, Program.file_cfg);
+                       if (log_file.Length > 0)
                        {
                            try
                            {
                                // File.Create truncates, so the log keeps only the last receipt.
-                               using (FileStream ffst = System.IO.File.Create(ff.ToString()))
+                               using (FileStream log_stream = System.IO.File.Create(log_file.ToString()))
                                {
-                                   byte[] fff = Encoding.Default.GetBytes(string.Format("[check]\r\nnumber={0}\r\n", cn));
-                                   ffst.Write(fff, 0, fff.Length);
+                                   byte[] text = Encoding.Default.GetBytes(string.Format("[check]\r\nnumber={0}\r\n", number));
+                                   log_stream.Write(text, 0, text.Length);
                                }
                            }
                            catch
@@ -520,8 +520,8 @@ namespace fprwin
        /// <returns></returns>
        private static int find_key(string[] _data, string section, string key)
        {
-           string rsection = "";
-           int bslinep = 0;
+           string current_section = "";
+           int section_line = 0;
            if (_data == null)
             return 0;
            for (int i = 0; i < _data.Length; i++)
@@ -529,11 +529,11 @@ namespace fprwin
                if (_data[i].Length > 2 && _data[i][0] == '[' &&
                    _data[i][_data[i].Length - 1] == ']')
                {
-                   rsection = _data[i].Substring(1, _data[i].Length - 2);
-                   bslinep = i;
+                   current_section = _data[i].Substring(1, _data[i].Length - 2);
+                   section_line = i;
                }
                else
-                   if (section == rsection && _data[i].Length > 0 && _data[i][0] != ';' && _data[i][0] != '#')
+                   if (section == current_section && _data[i].Length > 0 && _data[i][0] != ';' && _data[i][0] != '#')
                    {
                        int p = _data[i].IndexOf('=');
                        if (p != -1)
@@ -548,7 +548,7 @@ namespace fprwin
            }
            // A missing key returns minus (last section line + 1), so a found key is always
            // positive.
-           return -(bslinep + 1); // -(номер на section)
+           return -(section_line + 1); // -(номер на section)
        }
 
 
@@ -654,8 +654,8 @@ namespace fprwin
 
        public static void show_err(int exit)
        {
-           StringBuilder ll = new StringBuilder(64);
-           GetPrivateProfileString(Program.ini_error, Program.ini_caption, "ERROR", ll, (uint)ll.Capacity,Program.file_cfg);
+           StringBuilder caption = new StringBuilder(64);
+           GetPrivateProfileString(Program.ini_error, Program.ini_caption, "ERROR", caption, (uint)caption.Capacity,Program.file_cfg);
            string err_msg = string.Format("error_{0}", exit);
            Program.init_lang();
            // The translated text may use {0} for the failing file line and {1} for the device
@@ -665,7 +665,7 @@ namespace fprwin
            {
                err_msg_txt += "\r\n\r\n" + Program.last_err;
            }
-           MessageBox.Show(err_msg_txt, ll.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+           MessageBox.Show(err_msg_txt, caption.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
        }
    }
     /// <summary>
@@ -743,8 +743,8 @@ namespace fprwin
         {
             byte[] response = new byte[CHECK_LENGTH];
             response[0] = type;
-            byte[] sock_num = str2byte(serial_num);
-            sock_num.CopyTo(response, 1);
+            byte[] serial_bytes = str2byte(serial_num);
+            serial_bytes.CopyTo(response, 1);
             AddCRC(response, 7);
             port.Write(response, 0, response.Length);
 
@@ -801,10 +801,10 @@ namespace fprwin
             if (response[0] != _start_marker || response[response.Length - 1] != END_MARKER || response[7] != CMD_CHECK)
                 throw new Exception(Program.msg_def("error_ecr_bad_data"));
 
-            Byte[] sock_num = str2byte(serial_num);
+            Byte[] serial_bytes = str2byte(serial_num);
             for (i = 0; i < MACHINE_NUM_LENGTH; i++)
             {
-                if (response[1 + i] != sock_num[i])
+                if (response[1 + i] != serial_bytes[i])
                 {
                     throw new Exception(Program.msg_def("error_ecr_invalid_serial"));
                 }
@@ -847,11 +847,11 @@ namespace fprwin
 
             if (serial_num.Length > 0)
             {
-                Byte[] sock_num = str2byte(serial_num);
+                Byte[] serial_bytes = str2byte(serial_num);
 
                 for (int i = 0; i < 6; i++)
                 {
-                    if (response[1 + i] != sock_num[i])
+                    if (response[1 + i] != serial_bytes[i])
                     {
                         throw new Exception(Program.msg_def("error_ecr_invalid_serial"));
 
@@ -878,24 +878,24 @@ namespace fprwin
             {
                 cmd[0] = ACK;
             }
-            int id = START_MESSAGE_LENGTH;
+            int pos = START_MESSAGE_LENGTH;
             // The "?" query is sent before the serial is known, so it carries no serial; every
             // other command embeds serial_num, which GetInfo must have filled first.
             if (b_cmd.Length == 0 || b_cmd[0] != (int)'?')
             {
                 Byte[] ser = str2byte(serial_num);
-                ser.CopyTo(cmd, id);
-                id += ser.Length;
+                ser.CopyTo(cmd, pos);
+                pos += ser.Length;
             }
 
-            b_cmd.CopyTo(cmd, id);
-            id += b_cmd.Length;
-            ecr.AddCRC(cmd, id);
+            b_cmd.CopyTo(cmd, pos);
+            pos += b_cmd.Length;
+            ecr.AddCRC(cmd, pos);
 
 
-            // The write length comes from id, so a "?" frame sends 6 bytes fewer than the buffer
+            // The write length comes from pos, so a "?" frame sends 6 bytes fewer than the buffer
             // holds.
-            port.Write(cmd, 0, id + CRC_LENGTH + END_MESSAGE_LENGTH);
+            port.Write(cmd, 0, pos + CRC_LENGTH + END_MESSAGE_LENGTH);
 
             if (responseWait)
                 WaitForResponse(port);
@@ -908,15 +908,15 @@ namespace fprwin
         
         public static byte [] ReadLineBytes(SerialPort port)
         {
-            ArrayList bl = new ArrayList();
+            ArrayList line = new ArrayList();
             byte c;
             // Collects bytes up to the NewLine byte (0x0A), which is not included; a missing
             // terminator ends with a read timeout.
             for (c = (byte)port.ReadByte(); c != (byte)port.NewLine[0]; c = (byte)port.ReadByte())
             {
-                bl.Add(c);
+                line.Add(c);
             }
-            return (byte[])bl.ToArray(typeof(byte));
+            return (byte[])line.ToArray(typeof(byte));
 
         }
 
@@ -1003,14 +1003,14 @@ namespace fprwin
 
         public static byte[] _oemencode(string str)
         {
-            byte[] _reta = new Byte[str.Length];
+            byte[] result = new Byte[str.Length];
             for (int i = 0; i < str.Length; i++)
             {
                 // Characters missing from the table are sent as a space, so output always has one
                 // byte per input char.
-                _reta[i] = (_hash[str[i]] == null) ? (byte)0x20 : (byte)_hash[str[i]];
+                result[i] = (_hash[str[i]] == null) ? (byte)0x20 : (byte)_hash[str[i]];
             }
-            return _reta;
+            return result;
 
         }
 
