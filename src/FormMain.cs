@@ -24,15 +24,15 @@ namespace fprwin
 			Program.init_lang();
 			_trans();
             StringBuilder val = new StringBuilder(500);
-			textBoxCP.Text = Program.GetPrivateProfileInt("main","code_page",1251,Program.file_cfg).ToString();
+			textBoxCP.Text = Program.GetPrivateProfileInt(Program.ini_main,Program.ini_cp,1251,Program.file_cfg).ToString();
 			// The designer default text serves as the fallback when the key is absent; val is
 			// reused for the next read.
-			Program.GetPrivateProfileString("error","caption",textBoxCaption.Text,val,(uint)val.Capacity,Program.file_cfg);
+			Program.GetPrivateProfileString(Program.ini_error,Program.ini_caption,textBoxCaption.Text,val,(uint)val.Capacity,Program.file_cfg);
 			textBoxCaption.Text = val.ToString();
-			checkBoxErr.Checked = (0 != Program.GetPrivateProfileInt("error","show",0,Program.file_cfg));
-			Program.GetPrivateProfileString("log","file",textBoxOutFile.Text,val,(uint)val.Capacity,Program.file_cfg);
+			checkBoxErr.Checked = (0 != Program.GetPrivateProfileInt(Program.ini_error,Program.ini_show_error,0,Program.file_cfg));
+			Program.GetPrivateProfileString(Program.ini_log,Program.ini_log_file,textBoxOutFile.Text,val,(uint)val.Capacity,Program.file_cfg);
 			textBoxOutFile.Text = val.ToString();
-			Object saved = Program.ReadRegistry(Registry.CurrentUser,@"Software\Normevio\Fprwin","LastTest");
+			Object saved = Program.ReadRegistry(Registry.CurrentUser,Program.reg_base,Program.reg_test_file);
 			if(null!=saved && saved.ToString().Length>0)
 			{
 				textBoxTest.Text = saved.ToString();
@@ -41,7 +41,7 @@ namespace fprwin
 			{
 				comboBoxPort.Items.Add(str);
 			}
-			saved = Program.ReadRegistry(Registry.CurrentUser,@"Software\Normevio\Fprwin","Port");
+			saved = Program.ReadRegistry(Registry.CurrentUser,Program.reg_base,Program.reg_port);
 			if(null!=saved && saved.ToString().Length>0)
 			{
 				// Text is set instead of an index so a saved port that is no longer listed still
@@ -64,10 +64,10 @@ namespace fprwin
 		}
 		void prepare_save()
 		{
-			Program.UpdateProfileString("main","code_page",textBoxCP.Text);
-			Program.UpdateProfileString("error","caption",textBoxCaption.Text);
-			Program.UpdateProfileString("error","show",checkBoxErr.Checked ? 1 : 0);
-			Program.UpdateProfileString("log","file",textBoxOutFile.Text);
+			Program.UpdateProfileString(Program.ini_main,Program.ini_cp,textBoxCP.Text);
+			Program.UpdateProfileString(Program.ini_error,Program.ini_caption,textBoxCaption.Text);
+			Program.UpdateProfileString(Program.ini_error,Program.ini_show_error,checkBoxErr.Checked ? 1 : 0);
+			Program.UpdateProfileString(Program.ini_log,Program.ini_log_file,textBoxOutFile.Text);
 		}
 
 		void menuItemSave_Click(object sender, EventArgs e)
@@ -126,8 +126,8 @@ namespace fprwin
 				// Turns "COM3" into "3"; the port is passed on as a bare number.
 				string port = comboBoxPort.Text.Trim().ToLower().Replace("com","");
 				int error = Program.exec_args(new string[] { textBoxTest.Text, "0", port });
-				Program.WriteRegistry(Registry.CurrentUser,@"Software\Normevio\Fprwin","LastTest",textBoxTest.Text,RegistryValueKind.String);
-				Program.WriteRegistry(Registry.CurrentUser,@"Software\Normevio\Fprwin","Port",comboBoxPort.Text,RegistryValueKind.String);
+				Program.WriteRegistry(Registry.CurrentUser,Program.reg_base,Program.reg_test_file,textBoxTest.Text,RegistryValueKind.String);
+				Program.WriteRegistry(Registry.CurrentUser,Program.reg_base,Program.reg_port,comboBoxPort.Text,RegistryValueKind.String);
 				// Shown even when error is nonzero, so the label may hold whatever serial number
 				// the last exchange left.
 				label_serial.Text = ecr.serial_num;

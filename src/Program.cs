@@ -273,7 +273,7 @@ namespace fprwin
                }
                // Each receipt is wrapped between 'a' (open) and 'z' (close), and every command
                // waits for the device's reply.
-               ecr.SendCommand(port, 'a'.ToString(), true);
+               ecr.SendCommand(port, ecr.CMD_START.ToString(), true);
            }
 
            try
@@ -367,7 +367,7 @@ namespace fprwin
            if (!check_only)
            {
                ecr.GetInfo(port);
-               ecr.SendCommand(port, 'z'.ToString(), true);
+               ecr.SendCommand(port, ecr.CMD_END.ToString(), true);
                try
                {
                    byte[] buf = ecr.ReadLineBytes(port);
@@ -730,7 +730,7 @@ namespace fprwin
             serial.Open();
 
             //Code Page is not declared because all characters in the range 0x00-0x7F remain unchanged between ASCII (Windows-1252) and Windows-1251
-            serial.NewLine = String.Format("{0}", System.Convert.ToChar(0x0A));
+            serial.NewLine = String.Format("{0}", System.Convert.ToChar(END_MARKER));
             serial.Encoding = System.Text.Encoding.ASCII;
             serial.DiscardInBuffer();
             serial.DiscardOutBuffer();
@@ -780,7 +780,7 @@ namespace fprwin
                 t += port.Read(buf, offset + t, count - t);
                 // With end_line set, reading stops early once the last byte received is 0x0A, even
                 // if fewer than count bytes have arrived.
-                if (end_line && t > 0 && buf[(offset + t) - 1] == 0x0a)
+                if (end_line && t > 0 && buf[(offset + t) - 1] == END_MARKER)
                 {
                     return;
                 }
@@ -849,7 +849,7 @@ namespace fprwin
             {
                 Byte[] serial_bytes = str2byte(serial_num);
 
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < MACHINE_NUM_LENGTH; i++)
                 {
                     if (response[1 + i] != serial_bytes[i])
                     {
@@ -862,7 +862,7 @@ namespace fprwin
             {
                 // An empty serial_num means this reply answers the "?" query, so the device serial
                 // is learned from bytes 1-6 and checked on every later reply.
-                serial_num = Encoding.ASCII.GetString(response, 1, 6);
+                serial_num = Encoding.ASCII.GetString(response, 1, MACHINE_NUM_LENGTH);
             }
 
         }
