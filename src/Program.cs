@@ -171,7 +171,7 @@ namespace fprwin
                ecr_no = args[1];
 
                // Прочитане на файла
-               int code_page =(int)GetPrivateProfileInt(Program.ini_main, Program.ini_cp,0, Program.file_cfg);
+               int code_page = GetPrivateProfileInt(Program.ini_main, Program.ini_cp,0, Program.file_cfg);
                string[] data;
                try
                {
@@ -249,7 +249,7 @@ namespace fprwin
            // Scans back from the end, skipping blank lines and lines starting with Ctrl-Z (26);
            // the first other line must be the END marker, and its index i bounds the body loop.
            // The scan reaches the header line too, so a file with no END line gives 31.
-           for (i = (int)(data.Length - 1); i >= 0; i--)
+           for (i = data.Length - 1; i >= 0; i--)
            {
                if (data[i].Trim().Length == 0 || data[i].Trim()[0] == 26)
                {
@@ -344,7 +344,7 @@ namespace fprwin
                        case 'R':
                        case 'r':
                            if (!check_only)
-                               ecr.SendCommand(port, ecr._oemencode(string.Format("{0}", txt)), true);
+                               ecr.SendCommand(port, ecr._oemencode(txt), true);
                            break;
                        case 'S':
                            if (check_only)
@@ -375,8 +375,7 @@ namespace fprwin
                    // the log. Read errors are ignored so a closed receipt still returns 0.
                    if (buf.Length == 22)
                    {
-                       StringBuilder log_file;
-                       log_file = new StringBuilder(20);
+                       StringBuilder log_file = new StringBuilder(20);
                        string[] number = Encoding.Default.GetString(buf, 8, 11).
                                       Trim().Split(new char[] { ' ' });
                        GetPrivateProfileString(Program.ini_log, Program.ini_log_file, "", log_file, (uint)log_file.Capacity, Program.file_cfg);
@@ -413,9 +412,7 @@ namespace fprwin
        {
            get
            {
-               string r = "";
-
-               r = Assembly.GetExecutingAssembly().GetName().CodeBase;
+               string r = Assembly.GetExecutingAssembly().GetName().CodeBase;
                // Drops the file extension from the assembly path, so ".txt" and ".ini" sit next to
                // the exe with the same base name.
                r = r.Substring(0, r.Length - (System.IO.Path.GetFileName(r).Length - System.IO.Path.GetFileNameWithoutExtension(r).Length));
@@ -437,8 +434,7 @@ namespace fprwin
        /// <param name="param"> ERROR Code/Details </param>
        public static void ErrorMsg(string lang_file_id, string param)
        {
-           string msg_title;
-           msg_title = msg("error_title");
+           string msg_title = msg("error_title");
            if (msg_title.Length == 0 )
            {
                msg_title = "Error";
@@ -456,8 +452,7 @@ namespace fprwin
        /// <param name="text"> Error Text </param>
        public static void Error(string text)
        {
-           string msg_title;
-           msg_title = msg("error_title");
+           string msg_title = msg("error_title");
            if (msg_title.Length == 0)
            {
                msg_title = "Error";
@@ -483,7 +478,7 @@ namespace fprwin
                    }
                    // The .ini file is read once and cached in Program.ini_data; later edits to the
                    // file on disk are not seen. Other files are re-read on each call.
-                   ini_data = (string[])Program.ini_data.Clone();
+                   ini_data = Program.ini_data;
                }
                else
                {
@@ -567,15 +562,7 @@ namespace fprwin
            if (p > 0)
            {
               // update
-              for (int i = 0; i < ini_data.Length; i++)
-               {
-                   if (i == p)
-                   {
-                       ini_data[i] = string.Format("{0}={1}", key, value);
-                       break;
-                   }
-               }
-
+              ini_data[p] = string.Format("{0}={1}", key, value);
            }
            else
            {
@@ -730,7 +717,7 @@ namespace fprwin
             serial.Open();
 
             //Code Page is not declared because all characters in the range 0x00-0x7F remain unchanged between ASCII (Windows-1252) and Windows-1251
-            serial.NewLine = String.Format("{0}", System.Convert.ToChar(END_MARKER));
+            serial.NewLine = ((char)END_MARKER).ToString();
             serial.Encoding = System.Text.Encoding.ASCII;
             serial.DiscardInBuffer();
             serial.DiscardOutBuffer();
@@ -872,7 +859,7 @@ namespace fprwin
             // Frame layout is start marker, 6-byte serial, command, 2 CRC bytes, END_MARKER; the
             // buffer is sized for the largest case.
             Byte[] cmd = new Byte[b_cmd.Length + START_MESSAGE_LENGTH + MACHINE_NUM_LENGTH + CRC_LENGTH + END_MESSAGE_LENGTH];
-            cmd[0] = (Byte)_start_marker;
+            cmd[0] = _start_marker;
             // An empty command sent with no reply expected goes out as a bare ACK frame.
             if (b_cmd.Length == 0 && !responseWait)
             {
@@ -881,7 +868,7 @@ namespace fprwin
             int pos = START_MESSAGE_LENGTH;
             // The "?" query is sent before the serial is known, so it carries no serial; every
             // other command embeds serial_num, which GetInfo must have filled first.
-            if (b_cmd.Length == 0 || b_cmd[0] != (int)'?')
+            if (b_cmd.Length == 0 || b_cmd[0] != '?')
             {
                 Byte[] ser = str2byte(serial_num);
                 ser.CopyTo(cmd, pos);
@@ -903,7 +890,7 @@ namespace fprwin
         
         public static void SendCommand(SerialPort port, string cmd, bool responseWait)
         {
-            SendCommand(port, new ASCIIEncoding().GetBytes(cmd), responseWait);
+            SendCommand(port, str2byte(cmd), responseWait);
         }
         
         public static byte [] ReadLineBytes(SerialPort port)
@@ -957,8 +944,8 @@ namespace fprwin
             byte[] p_decode = new byte[256];
             for (int u = 0; u < p_encode.Length; u++)
             {
-                p_encode[u] = (byte)0x20;
-                p_decode[u] = (byte)0x20;
+                p_encode[u] = 0x20;
+                p_decode[u] = 0x20;
             }
 
             for (int u = 0; u < 128; u++)
